@@ -292,6 +292,7 @@ namespace PlateSepaOutCS
             // 
             // textBoxOutFolder
             // 
+            this.textBoxOutFolder.AllowDrop = true;
             this.textBoxOutFolder.Location = new System.Drawing.Point(98, 185);
             this.textBoxOutFolder.Name = "textBoxOutFolder";
             this.textBoxOutFolder.Size = new System.Drawing.Size(293, 19);
