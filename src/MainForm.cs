@@ -104,7 +104,6 @@ namespace PlateSepaOutCS
 
         private void buttonOK_Click( object sender, EventArgs e )
         {
-            bool bSelect;
             // buttonOK has DialogResult.OK, so a click would close the dialog. Resetting it to
             // None keeps the dialog open while a check fails, and only the final line closes it
             // with OK.
@@ -115,8 +114,7 @@ namespace PlateSepaOutCS
             foreach ( DataGridViewRow row in this.dataGridViewPlate.Rows )
             {
                 // Every row holds a bool, because Load fills each cell and users cannot add rows.
-                bSelect = (bool)row.Cells[0].Value;
-                if (bSelect)
+                if ((bool)row.Cells[0].Value)
                 {
                     OutNameList.Add((string)row.Cells[1].Value);
                 }
